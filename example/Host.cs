@@ -18,6 +18,7 @@ public static class Host
     public static void Start(float eitr, float maxEitr)
     {
         _world.ForEach(UnityEngine.Object.Destroy);
+        _world.Clear();
         New("ObjectDB").AddComponent<ObjectDB>();
         New("GameCamera").AddComponent<GameCamera>();
         (_local, _other) = (Player.m_localPlayer = Spawn("Player"), null);
