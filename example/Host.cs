@@ -40,7 +40,9 @@ public static class Host
         {
             var z = (_other ??= Spawn("Other")).GetComponent<ZNetView>().GetZDO(); // as the network brings it
             z.Set(Plugin.ZAura, int.Parse(w[1]));
-            for (int i = 0; i < 3; i++) z.Set(new[] { Plugin.ZColGold, Plugin.ZColSmoke, Plugin.ZColRim }[i], w[i + 2]);
+            z.Set(Plugin.ZColGold, w[2]);
+            z.Set(Plugin.ZColSmoke, w[3]);
+            z.Set(Plugin.ZColRim, w[4]);
             Frame.Play(1 / 60f);
         }
         else Frame.Play(1 / 60f, w[0].Split('+').Select(Enum.Parse<KeyCode>).ToArray());
