@@ -1,5 +1,3 @@
-using System.Reflection;
-using BepInEx.Configuration;
 using UnityEngine;
 using static GoldenAura.Plugin;
 using Object = UnityEngine.Object;
@@ -10,6 +8,7 @@ namespace GoldenAura
     {
         // Each player's aura, and what it was built from.
         private static readonly Dictionary<Player, (GameObject go, string chave)> _auras = new();
+        internal static int VersaoAjustes;
 
         internal static void UpdateAll()
         {
@@ -31,8 +30,7 @@ namespace GoldenAura
             var z = nview != null && nview.IsValid() ? nview.GetZDO() : null;
             int mode = z != null ? z.GetInt(ZAura, 0) : 0;
             string Cor(string chave) => z != null ? z.GetString(chave, "") : "";
-            string feita = string.Join("|", typeof(Plugin).GetFields(BindingFlags.Static | BindingFlags.NonPublic).Select(f => f.GetValue(null))
-                .OfType<ConfigEntryBase>().Select(e => e.BoxedValue).Append(mode).Append(Cor(ZColGold) + Cor(ZColSmoke) + Cor(ZColRim)));
+            string feita = $"{VersaoAjustes}|{mode}|{Cor(ZColGold)}{Cor(ZColSmoke)}{Cor(ZColRim)}";
             _auras.TryGetValue(p, out var a);
             if (a.chave != feita)
             {

@@ -20,6 +20,7 @@ namespace GoldenAura
             _watcher.Changed += Recarregar;
             _watcher.Created += Recarregar;
             _watcher.Renamed += Recarregar;
+            config.SettingChanged += (s, e) => AuraVisual.VersaoAjustes++; // each change rebuilds the auras
         }
     }
 }

@@ -43,6 +43,7 @@ namespace BepInEx.Configuration
     {
         private readonly List<ConfigEntryBase> _entries = new();
         private Dictionary<string, string> _file = Read(path);
+        public EventHandler SettingChanged;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
@@ -120,6 +121,7 @@ namespace BepInEx.Configuration
                     if (Equals(_value, value)) return;
                     _value = value;
                     SettingChanged?.Invoke(this, EventArgs.Empty);
+                    _file.SettingChanged?.Invoke(this, EventArgs.Empty);
                     _file.Save();
                 }
             }
